@@ -8,6 +8,7 @@ namespace BriteLio.Raspberry
     {
         GPIO_4 = 7,
         GPIO_17 = 11,
+        GPIO_18 = 12,
         GPIO_27 = 13,
         GPIO_22 = 15,
         GPIO_23 = 16,
