@@ -13,7 +13,7 @@ namespace DemoPlugin
   /// </summary>
   static class BackgroundImage
   {
-    private static readonly string _IMAGE_DIR = "\\Backgrounds";
+    private static readonly string _IMAGE_DIR = "/Backgrounds";
     private static string _PATH = Plugins.Directory + _IMAGE_DIR;
 
     private static readonly int _INTERVAL = 10000;
@@ -33,7 +33,7 @@ namespace DemoPlugin
       // the new list.
       if (init)
       {
-        Logger.Log(images.Count + " background image(s) removed.", 2);
+        Logger.Info(images.Count + " background image(s) removed.", 2);
         images.Clear();
         index = 0;
       }
@@ -56,7 +56,7 @@ namespace DemoPlugin
 
       // With no loadable files Image stays null and Draw paints nothing.
       Image = images.Count > 0 ? images[index] : null;
-      Logger.Log(images.Count + " background image(s) added.", 2);
+      Logger.Info(images.Count + " background image(s) added.", 2);
     }
 
     public static Image Image

@@ -8,16 +8,16 @@ namespace DemoPlugin
 {
   public class Demo : IPlugin
   {
-    private static GPIOPin pin1 = GPIOPin.BCM_GPIO_04;
-    private static GPIOPin pin2 = GPIOPin.BCM_GPIO_17;
-    private static GPIOPin pin3 = GPIOPin.BCM_GPIO_18;
+    private static GPIOPin pin1 = GPIOPin.GPIO_4;
+    private static GPIOPin pin2 = GPIOPin.GPIO_17;
+    private static GPIOPin pin3 = GPIOPin.GPIO_18;
 
     /// <summary>
     /// pin1 toggles, pin2 dims, pin3 is the power light.
     /// </summary>
-    IOPin togglePin = new IOPin(pin1, IOType.Output);
-    IOPin dimmerPin = new IOPin(pin2, IOType.Output);
-    IOPin powerPin = new IOPin(pin3, IOType.Output);
+    IOPin togglePin = new IOPin(pin1, IOType.Out);
+    IOPin dimmerPin = new IOPin(pin2, IOType.Out);
+    IOPin powerPin = new IOPin(pin3, IOType.Out);
 
     int ticks = 0;
     Bitmap logo;
@@ -44,7 +44,7 @@ namespace DemoPlugin
 
     public void Close()
     {
-      Logger.Log("Im closing now, I count as many as " + ticks + " ticks!");
+      Logger.Info("Im closing now, I count as many as " + ticks + " ticks!");
     }
 
 
@@ -70,7 +70,7 @@ namespace DemoPlugin
       Parent.Title = "Demo Plugin";
       Parent.Icon = Properties.Resources.liznet_icon;
 
-      Logger.Log("Succesfully initialized!");
+      Logger.Info("Succesfully initialized!");
     }
 
     private void OnTick()
@@ -129,9 +129,9 @@ namespace DemoPlugin
       // Clicks and scrolling only act while main power is on.
       if (mainPower)
       {
-        if (e.Button == System.Windows.Forms.MouseButtons.Left)
+        if (e.Button == MouseButton.Left)
           togglePin.On();
-        else if (e.Button == System.Windows.Forms.MouseButtons.Right)
+        else if (e.Button == MouseButton.Right)
           togglePin.Off();
 
         // Debug
@@ -141,7 +141,7 @@ namespace DemoPlugin
 
     private void OnDoubleClick(MouseDoubleClickEventArgs e)
     {
-      if (e.Button == System.Windows.Forms.MouseButtons.Left)
+      if (e.Button == MouseButton.Left)
         Parent.Fullscreen = !Parent.Fullscreen;
     }
 
