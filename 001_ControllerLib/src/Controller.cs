@@ -5,6 +5,7 @@ using System.Threading;
 using Microsoft.DirectX.DirectInput;
 using System.Reflection;
 using BriteLio.Extensions;
+using BriteLio.Plugins;
 
 namespace ControllerLib
 {

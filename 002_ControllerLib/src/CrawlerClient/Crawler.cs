@@ -17,13 +17,13 @@ namespace CrawlerClient
         /// them for painting.
         /// </summary>
         public static IOPin
-            power  = new IOPin(GPIOPin.P32, IOType.Relay),
-            motor1 = new IOPin(GPIOPin.P29, IOType.Relay),
-            motor2 = new IOPin(GPIOPin.P35, IOType.Relay),
-            rev1   = new IOPin(GPIOPin.P33, IOType.Relay),
-            rev2   = new IOPin(GPIOPin.P36, IOType.Relay),
-            lights = new IOPin(GPIOPin.P40, IOType.Relay),
-            debug  = new IOPin(GPIOPin.P37, IOType.Digital);
+            power  = new IOPin(GPIOPin.GPIO_12, IOType.Out),
+            motor1 = new IOPin(GPIOPin.GPIO_5, IOType.Out),
+            motor2 = new IOPin(GPIOPin.GPIO_19, IOType.Out),
+            rev1   = new IOPin(GPIOPin.GPIO_13, IOType.Out),
+            rev2   = new IOPin(GPIOPin.GPIO_16, IOType.Out),
+            lights = new IOPin(GPIOPin.GPIO_21, IOType.Out),
+            debug  = new IOPin(GPIOPin.GPIO_26, IOType.In);
 
         public static bool   wheel = false;
         private static double Motor1Send = 0;
@@ -141,11 +141,12 @@ namespace CrawlerClient
                     else if (Motor2 > SafeZone)
                         rev2.Off();
                 }
-                else if (Controls.Wheel != null && Controls.Wheel.IsSet)
+                else if (Config.ControlType == CrawlerConfig.Control.Keyboard || (Controls.Wheel != null && Controls.Wheel.IsSet))
                 {
-                    double Throttle = Controls.Wheel.Throttle;
-                    double Steering = Controls.Wheel.Steering;
-                    SafeZone = Config.Wheel.SafeZone;
+                    bool keys = Config.ControlType == CrawlerConfig.Control.Keyboard;
+                    double Throttle = keys ? Events.KeyThrottle : Controls.Wheel.Throttle;
+                    double Steering = keys ? Events.KeySteering : Controls.Wheel.Steering;
+                    SafeZone = keys ? 0 : Config.Wheel.SafeZone;
 
                     // Inside the throttle safe zone both motors stay 0 and the reverse relays are
                     // left untouched.

@@ -9,17 +9,31 @@ namespace CrawlerClient
     public static class Events
     {
         private static CrawlerConfig Config;
+        private static bool forward, backward, left, right;
 
         /// <summary>
-        /// KeyDown and KeyUp only check Running and act on nothing yet.
+        /// Keyboard control: the held keys give throttle and steering as the wheel does.
         /// </summary>
+        public static double KeyThrottle => (forward ? 1 : 0) - (backward ? 1 : 0);
+        public static double KeySteering => (right ? 1 : 0) - (left ? 1 : 0);
+
         public static void OnKeyDown(KeyEventArgs e)
         {
             if (!Crawler.Running) return;
+            SetKey(e.KeyCode, true);
         }
         public static void OnKeyUp(KeyEventArgs e)
         {
             if (!Crawler.Running) return;
+            SetKey(e.KeyCode, false);
+        }
+        private static void SetKey(Key key, bool down)
+        {
+            var keys = ConfigManager.Get<CrawlerConfig>().Keyboard;
+            if (key == keys.Forward) forward = down;
+            if (key == keys.Backward) backward = down;
+            if (key == keys.Left) left = down;
+            if (key == keys.Right) right = down;
         }
         public static void OnKeyPress(KeyPressEventArgs e)
         {
@@ -82,11 +96,12 @@ namespace CrawlerClient
                     if (!(Motor2 >= Config.Joystick.SafeZone || Motor2 <= Config.Joystick.SafeZone * -1))
                         Motor2 = 0;
                 }
-                else if (Controls.Wheel != null && Controls.Wheel.IsSet)
+                else if (Config.ControlType == CrawlerConfig.Control.Keyboard || (Controls.Wheel != null && Controls.Wheel.IsSet))
                 {
-                    double Throttle = Controls.Wheel.Throttle;
-                    double Steering = Controls.Wheel.Steering;
-                    double SafeZone = Config.Wheel.SafeZone;
+                    bool keys = Config.ControlType == CrawlerConfig.Control.Keyboard;
+                    double Throttle = keys ? KeyThrottle : Controls.Wheel.Throttle;
+                    double Steering = keys ? KeySteering : Controls.Wheel.Steering;
+                    double SafeZone = keys ? 0 : Config.Wheel.SafeZone;
 
                     // Same mixing as Crawler.OnTick but without sign flipping, so reverse draws as
                     // negative.
@@ -181,7 +196,7 @@ namespace CrawlerClient
         public static void OnDoubleClick(MouseDoubleClickEventArgs e)
         {
             if (!Crawler.Running) return;
-            if (e.Button == System.Windows.Forms.MouseButtons.Left)
+            if (e.Button == MouseButton.Left)
                 Parent.Fullscreen = !Parent.Fullscreen;
         }
 
