@@ -4,6 +4,7 @@ using System.Diagnostics;
 using System.Drawing;
 using System.Net;
 using BriteLio.Extensions;
+using BriteLio.Plugins;
 using BriteLio.Raspberry;
 
 namespace ConnLibrary
@@ -12,9 +13,9 @@ namespace ConnLibrary
 	{
 		public void Load()
 		{
-			Extension.Init += OnInit;
-			Extension.Tick += OnTick;
-			Extension.Paint += OnPaint;
+			Plugin.Init += OnInit;
+			Plugin.Tick += OnTick;
+			Plugin.Paint += OnPaint;
 		}
 
 		public void Close()
@@ -62,13 +63,13 @@ namespace ConnLibrary
 					IOPin pin = Raspberry.Pins.GetPinByIndex(i);
 					// Output pins change only when this tick's data names them; otherwise they
 					// keep their value.
-					if (pin.Type == IOType.IN)
+					if (pin.Type == IOType.In)
 					{
 						// server in -> client out
 						data += PinToData(Raspberry.Pins.GetPinByIndex(i));
 					}
 					else
-						if (pin.Type == IOType.OUT)
+						if (pin.Type == IOType.Out)
 					{
 						// we got new data
 						if (rPins.ContainsKey((int)pin.Pin))
