@@ -27,6 +27,8 @@ namespace BriteLio
         {
             Logger.Init(Array.IndexOf(args, "--debug") >= 0);
 
+            MethodBase start = MethodBase.GetCurrentMethod();
+
             Form form = new Window();
             bool initialized = false;
             System.Windows.Forms.Timer timer = new System.Windows.Forms.Timer { Interval = 20 };
@@ -57,6 +59,7 @@ namespace BriteLio
             {
                 Plugin.doInit();
                 initialized = true;
+                Logger.Info("Window shown, add-ons initialized", start, true);
                 timer.Start();
                 new Thread(() => ReadCommands(Console.In, form)) { IsBackground = true }.Start();
             };
@@ -68,7 +71,7 @@ namespace BriteLio
             };
 
             ExtensionCore.Load();
-            Logger.Info(ExtensionCore.Plugins.Count + " add-on(s) loaded from " + ExtensionCore.PluginModuleCount + " module(s)", MethodBase.GetCurrentMethod(), true);
+            Logger.Info(ExtensionCore.Plugins.Count + " add-on(s) loaded from " + ExtensionCore.PluginModuleCount + " module(s)", start, true);
 
             return form;
         }

@@ -63,11 +63,9 @@ namespace ConnLibrary
 						Talk(c);
 					}
 				}
-				catch (Exception ex)
-				{
-					if (IsConnected)
-						Logger.Warn("Connection lost: " + ex.Message);
-				}
+				catch (Exception) { }
+				if (IsConnected)
+					Logger.Warn("Connection lost");
 				IsConnected = false;
 				client = null;
 				if (IsRunning)
