@@ -93,8 +93,8 @@ namespace Tests
         /// </summary>
         public static void Devices(int x, int y, int rz, string buttons)
         {
-            File.WriteAllText(Path.Combine(Folder, "devices.txt"),
-                Pad + ";Test Pad;" + x + ";" + y + ";" + rz + ";" + buttons + "\n" + WheelGuid + ";Test Wheel;" + x + ";" + y + ";" + rz + ";" + buttons + "\n");
+            using (var file = new StreamWriter(new FileStream(Path.Combine(Folder, "devices.txt"), FileMode.Create, FileAccess.Write, FileShare.ReadWrite)))
+                file.Write(Pad + ";Test Pad;" + x + ";" + y + ";" + rz + ";" + buttons + "\n" + WheelGuid + ";Test Wheel;" + x + ";" + y + ";" + rz + ";" + buttons + "\n");
         }
 
         public static void Ui(Action action)

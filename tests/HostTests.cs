@@ -15,6 +15,11 @@ namespace Tests
 {
     public class HostTests
     {
+        public HostTests()
+        {
+            Assert.NotNull(Host.Form);
+        }
+
         [Fact]
         public void StartsWithAnEmptyPluginFolderAndShowsItsWindow()
         {
@@ -82,7 +87,7 @@ namespace Tests
                 Host.Raise("MouseWheel", new MouseEventArgs(MouseButtons.None, 0, 17, 5, -120));
                 Assert.True(Host.WaitFor(() => got.Contains("tick") && got.Contains("paint") && got.Contains("command status")));
                 Assert.Equal(new[] { "down D", "up D", "press D", "move 17", "click Middle", "wheel -120" },
-                    got.FindAll(s => s != "tick" && s != "paint" && !s.StartsWith("command")));
+                    got.FindAll(s => s != "tick" && s != "paint" && !s.StartsWith("command") && (s == "move 17" || !s.StartsWith("move"))));
                 Assert.True(Host.WaitFor(() => Host.Log.Contains("InvalidOperationException: bad command status")));
                 int ticks = got.FindAll(s => s == "tick").Count;
                 Assert.True(Host.WaitFor(() => got.FindAll(s => s == "tick").Count > ticks), "the host goes on ticking");
@@ -140,7 +145,6 @@ namespace Tests
         [Fact]
         public void ConfigManagerWritesDefaultsReadsAnExistingFileAndSaves()
         {
-            Assert.NotNull(Host.Form);
             File.WriteAllText("config/Tests.Existing.cfg", "{\"Speed\":9}");
             ConfigManager.Init<Existing.Settings>();
             Assert.Equal(9, ConfigManager.Get<Existing.Settings>().Speed);

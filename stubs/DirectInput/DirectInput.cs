@@ -70,7 +70,12 @@ namespace Microsoft.DirectX.DirectInput
             string file = Environment.GetEnvironmentVariable("DIRECTINPUT_DEVICES");
             if (string.IsNullOrEmpty(file) || !File.Exists(file))
                 yield break;
-            foreach (string line in File.ReadAllLines(file))
+            var lines = new List<string>();
+            // The file is edited while controllers are read, so it is opened sharing every access.
+            using (var reader = new StreamReader(new FileStream(file, FileMode.Open, FileAccess.Read, FileShare.ReadWrite | FileShare.Delete)))
+                for (string line = reader.ReadLine(); line != null; line = reader.ReadLine())
+                    lines.Add(line);
+            foreach (string line in lines)
             {
                 string[] fields = line.Split(';');
                 Guid guid;
