@@ -64,7 +64,8 @@ namespace CrawlerClient
                 Crawler.lights.Toggle();
             if ((Controls.Joystick != null && Controls.Joystick.IsSet && e.Button == conf.Joystick.Menu) ||
                 (Controls.Wheel != null && Controls.Wheel.IsSet && e.Button == conf.Wheel.Menu))
-                Crawler.f.ShowDialog();
+                // Buttons arrive on the controller's listener thread, not the window's.
+                Crawler.f.Open();
             Logger.Debug("Pressed button: "+ e.Button);
         }
         public static void OnControllerAxisChanged(ControllerAxisChangedEventArgs e)

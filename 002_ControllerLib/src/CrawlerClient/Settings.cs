@@ -2,6 +2,7 @@ using BriteLio.Plugins;
 using ControllerLib;
 using System;
 using System.Drawing;
+using System.Threading;
 using System.Windows.Forms;
 
 namespace CrawlerClient
@@ -17,6 +18,7 @@ namespace CrawlerClient
         private PropertyGrid properties = new PropertyGrid { Name = "properties", Location = new Point(12, 80), Size = new Size(328, 240), ToolbarVisible = false };
         private Button ok = new Button { Name = "ok", Text = "OK", DialogResult = DialogResult.OK, Location = new Point(265, 330) };
         private Controller[] controllers = new Controller[0];
+        private SynchronizationContext window;
 
         public Settings()
         {
@@ -33,6 +35,15 @@ namespace CrawlerClient
             controlType.Items.AddRange(new object[] { CrawlerConfig.Control.Keyboard, CrawlerConfig.Control.Joystick, CrawlerConfig.Control.Wheel });
             controlType.SelectedIndexChanged += (sender, e) => ShowType();
             ok.Click += OnOK;
+            window = SynchronizationContext.Current;
+        }
+
+        /// <summary>
+        /// Shows the dialog on the window's thread, from whichever thread asks.
+        /// </summary>
+        public void Open()
+        {
+            window.Post(state => { if (!Visible) ShowDialog(); }, null);
         }
 
         /// <summary>
