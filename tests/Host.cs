@@ -47,6 +47,8 @@ namespace Tests
                 blue.Save(Path.Combine(Folder, "plugins", "Backgrounds", "blue.png"));
             }
             Devices(32767, 32767, 32767, "0000000000");
+            // Absolute, so that pins written after the run has left the host's folder stay there.
+            Environment.SetEnvironmentVariable("WIRINGPI_PINS", Path.Combine(Folder, "gpio"));
             Environment.SetEnvironmentVariable("DIRECTINPUT_DEVICES", Path.Combine(Folder, "devices.txt"));
             Environment.SetEnvironmentVariable("ALSA_CONFIG_PATH", "/usr/share/alsa/alsa.conf:" + Path.Combine(Repo, "stubs", "asound.conf"));
             Directory.SetCurrentDirectory(Folder);
@@ -178,6 +180,8 @@ namespace Tests
         public static Process Run(string folder, string program, string args, StringBuilder output)
         {
             var info = new ProcessStartInfo("mono", program + " " + args) { WorkingDirectory = folder, UseShellExecute = false, RedirectStandardOutput = true, RedirectStandardInput = true };
+            // A host of its own keeps its pins in its own folder.
+            info.EnvironmentVariables.Remove("WIRINGPI_PINS");
             var process = Process.Start(info);
             process.OutputDataReceived += (sender, e) => { lock (output) output.AppendLine(e.Data); };
             process.BeginOutputReadLine();
