@@ -36,7 +36,6 @@ namespace BriteLio
             Parent.Form = form;
             form.Text = "BriteLio";
             form.ClientSize = new System.Drawing.Size(800, 480);
-            form.KeyPreview = true;
 
             form.KeyDown += Keyboard.Down;
             form.KeyUp += Keyboard.Up;
