@@ -74,7 +74,7 @@ namespace Tests
         }
 
         [Fact]
-        public void InitOpensTheConfiguredControllerWhenAttached()
+        public void InitOpensTheConfiguredControllerWhenAttachedAndClosingTheWindowEndsTheProgram()
         {
             string folder = Host.HostFolder("CrawlerClient.dll", "Microsoft.DirectX.DirectInput.dll");
             Directory.CreateDirectory(Path.Combine(folder, "config"));
@@ -88,10 +88,14 @@ namespace Tests
                     // Without the controller the dialog would hold Init up.
                     Assert.True(Host.WaitFor(() => output.ToString().Contains("Window shown"), 30000), output.ToString());
                     Assert.Contains("Acquired Test Pad", output.ToString());
+                    // Its title may reach X a moment after the line.
+                    Assert.True(Host.WaitFor(() => Host.CloseWindow("MileRen Crawler")));
+                    Assert.True(host.WaitForExit(10000), output.ToString());
                 }
                 finally
                 {
-                    host.Kill();
+                    if (!host.HasExited)
+                        host.Kill();
                 }
             }
         }

@@ -5,6 +5,7 @@ using System.Drawing;
 using System.IO;
 using System.Linq;
 using System.Reflection;
+using System.Runtime.InteropServices;
 using System.Text;
 using System.Threading;
 using System.Windows.Forms;
@@ -201,6 +202,56 @@ namespace Tests
                 File.Copy(Path.Combine(Repo, "out", "plugins", file), Path.Combine(folder, "plugins", file));
             return folder;
         }
+
+        /// <summary>
+        /// Closes the top-level windows of that title as a window manager's close button does: X's
+        /// WM_DELETE_WINDOW message sent to each. Returns whether there was one.
+        /// </summary>
+        public static bool CloseWindow(string title)
+        {
+            IntPtr display = XOpenDisplay(IntPtr.Zero), root, parent, children;
+            int count;
+            bool found = false;
+            XQueryTree(display, XDefaultRootWindow(display), out root, out parent, out children, out count);
+            for (int i = 0; i < count; i++)
+            {
+                IntPtr window = Marshal.ReadIntPtr(children, i * IntPtr.Size), name;
+                if (XFetchName(display, window, out name) != 0 && Marshal.PtrToStringAnsi(name) == title)
+                {
+                    var close = new XClientMessageEvent { type = 33, display = display, window = window, format = 32,
+                        messageType = XInternAtom(display, "WM_PROTOCOLS", false), data0 = XInternAtom(display, "WM_DELETE_WINDOW", false) };
+                    found = XSendEvent(display, window, false, IntPtr.Zero, ref close) != 0;
+                }
+            }
+            XCloseDisplay(display);
+            return found;
+        }
+
+        [StructLayout(LayoutKind.Sequential)]
+        private struct XClientMessageEvent
+        {
+            public int type;
+            public IntPtr serial;
+            public bool sendEvent;
+            public IntPtr display, window, messageType;
+            public int format;
+            public IntPtr data0, data1, data2, data3, data4;
+        }
+
+        [DllImport("libX11.so.6")]
+        private static extern IntPtr XOpenDisplay(IntPtr name);
+        [DllImport("libX11.so.6")]
+        private static extern IntPtr XDefaultRootWindow(IntPtr display);
+        [DllImport("libX11.so.6")]
+        private static extern int XQueryTree(IntPtr display, IntPtr window, out IntPtr root, out IntPtr parent, out IntPtr children, out int count);
+        [DllImport("libX11.so.6")]
+        private static extern int XFetchName(IntPtr display, IntPtr window, out IntPtr name);
+        [DllImport("libX11.so.6")]
+        private static extern IntPtr XInternAtom(IntPtr display, string name, bool onlyIfExists);
+        [DllImport("libX11.so.6")]
+        private static extern int XSendEvent(IntPtr display, IntPtr window, bool propagate, IntPtr mask, ref XClientMessageEvent e);
+        [DllImport("libX11.so.6")]
+        private static extern int XCloseDisplay(IntPtr display);
 
         public static bool WaitFor(Func<bool> condition, int ms = 5000)
         {

@@ -133,11 +133,12 @@ namespace ControllerLib
         #endregion
 
         #region threads
-        private static Thread buttonListener = new Thread(ButtonListener);
+        private static Thread buttonListener = new Thread(ButtonListener) { IsBackground = true };
         private static void ButtonListener()
         {
             // Both listeners stop once the thread that first touched this class has ended. That
-            // ties their lifetime to that thread rather than to any Controller.
+            // ties their lifetime to that thread rather than to any Controller. Being background
+            // threads, they end with the program at the latest.
             while (mainThread.IsAlive)
             {
                 // This loop does not sleep while no device is acquired, so it spins until Acquire
@@ -175,7 +176,7 @@ namespace ControllerLib
         #endregion
 
         #region threads
-        private static Thread axisListener = new Thread(AxisListener);
+        private static Thread axisListener = new Thread(AxisListener) { IsBackground = true };
         private static void AxisListener()
         {
             while (mainThread.IsAlive)
