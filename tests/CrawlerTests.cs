@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.Drawing;
 using System.IO;
 using System.Linq;
@@ -49,10 +50,7 @@ namespace Tests
         private static void Use(string type, string controller)
         {
             Host.Devices(32767, 32767, 32767, "0000000000");
-            Host.Ui(() => Parent.Fullscreen = false);
-            Press((char)27, false);
-            WF.Form dialog = null;
-            Assert.True(Host.WaitFor(() => (dialog = Host.Dialog()) != null));
+            WF.Form dialog = OpenSettings();
             Host.Ui(() =>
             {
                 var types = (WF.ComboBox)dialog.Controls["controlType"];
@@ -62,6 +60,20 @@ namespace Tests
                 ((WF.Button)dialog.AcceptButton).PerformClick();
             });
             Assert.True(Host.WaitFor(() => Host.Dialog() == null));
+        }
+
+        private static WF.Form OpenSettings()
+        {
+            Host.Ui(() => Parent.Fullscreen = false);
+            Press((char)27, false);
+            WF.Form dialog = null;
+            Assert.True(Host.WaitFor(() => (dialog = Host.Dialog()) != null));
+            return dialog;
+        }
+
+        private static IEnumerable<WF.Control> Descendants(WF.Control control)
+        {
+            return control.Controls.Cast<WF.Control>().SelectMany(c => Descendants(c).Concat(new[] { c }));
         }
 
         [Fact]
@@ -110,6 +122,21 @@ namespace Tests
             SetPower(true);
             Host.Devices(32767, 0, 32767, "0000000000");
             Assert.True(Host.WaitFor(() => Host.Pin(Motor1) == 100 && Host.Pin(Rev1) == 0));
+        }
+
+        [Fact]
+        public void TheSettingsDialogShowsTheCurrentValuesWhenOpenedAgain()
+        {
+            Use("Joystick", "Test Wheel");
+            WF.Form dialog = OpenSettings();
+            try
+            {
+                Assert.Contains(Host.WheelGuid, Host.Ui(() => Descendants(dialog.Controls["properties"]).Select(c => c.Text).ToList()));
+            }
+            finally
+            {
+                Host.Ui(() => ((WF.Button)dialog.AcceptButton).PerformClick());
+            }
         }
 
         [Fact]

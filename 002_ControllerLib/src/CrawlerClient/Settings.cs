@@ -76,6 +76,7 @@ namespace CrawlerClient
             var type = (CrawlerConfig.Control)controlType.SelectedItem;
             properties.SelectedObject = type == CrawlerConfig.Control.Joystick ? conf.Joystick :
                 type == CrawlerConfig.Control.Wheel ? (object)conf.Wheel : conf.Keyboard;
+            properties.Refresh();
         }
 
         private void OnOK(object sender, EventArgs e)
