@@ -59,7 +59,8 @@ namespace Tests
                 controllers.SelectedIndex = controllers.Items.IndexOf(controller);
                 ((WF.Button)dialog.AcceptButton).PerformClick();
             });
-            Assert.True(Host.WaitFor(() => Host.Dialog() == null));
+            // Until its modal loop has ended, the dialog can't be shown again.
+            Assert.True(Host.WaitFor(() => !dialog.Modal));
         }
 
         private static WF.Form OpenSettings()

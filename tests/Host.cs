@@ -96,8 +96,14 @@ namespace Tests
         /// </summary>
         public static void Devices(int x, int y, int rz, string buttons)
         {
-            using (var file = new StreamWriter(new FileStream(Path.Combine(Folder, "devices.txt"), FileMode.Create, FileAccess.Write, FileShare.ReadWrite)))
-                file.Write(Pad + ";Test Pad;" + x + ";" + y + ";" + rz + ";" + buttons + "\n" + WheelGuid + ";Test Wheel;" + x + ";" + y + ";" + rz + ";" + buttons + "\n");
+            // Written aside, then put in the file's place in one step: a controller read while the
+            // file was half written would read as unplugged, its axes at 0.
+            string file = Path.Combine(Folder, "devices.txt");
+            File.WriteAllText(file + ".new", Pad + ";Test Pad;" + x + ";" + y + ";" + rz + ";" + buttons + "\n" + WheelGuid + ";Test Wheel;" + x + ";" + y + ";" + rz + ";" + buttons + "\n");
+            if (File.Exists(file))
+                File.Replace(file + ".new", file, null);
+            else
+                File.Move(file + ".new", file);
         }
 
         public static void Ui(Action action)
