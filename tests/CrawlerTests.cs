@@ -63,6 +63,11 @@ namespace Tests
             Assert.True(Host.WaitFor(() => !dialog.Modal));
         }
 
+        private static void Unplug()
+        {
+            File.WriteAllText(Path.Combine(Host.Folder, "devices.txt"), "");
+        }
+
         private static WF.Form OpenSettings()
         {
             Host.Ui(() => Parent.Fullscreen = false);
@@ -169,6 +174,11 @@ namespace Tests
             Pins(0, 0, 0, 100);
             Host.SetPin(Motor1, 42);
             Pins(0, 0, 0, 100);
+            // An unplugged joystick reads at rest.
+            Host.Devices(32767, 0, 65535, "0000000000");
+            Pins(100, 100, 0, 100);
+            Unplug();
+            Pins(0, 0, 0, 100);
         }
 
         [Fact]
@@ -180,6 +190,9 @@ namespace Tests
             Pins(50, 100, 0, 0);
             Host.Devices(49151, 32767, 0, "0000000000");
             Pins(100, 50, 100, 100);
+            // An unplugged wheel stops both motors.
+            Unplug();
+            Pins(0, 0, 100, 100);
         }
 
         [Fact]

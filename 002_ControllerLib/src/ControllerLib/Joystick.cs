@@ -28,10 +28,10 @@ namespace ControllerLib
                 try
                 {
                     // The property name comes from config and is read by reflection, so any name
-                    // that is not a JoystickState property fails here and the axis stays 0.
+                    // that is not a JoystickState property fails here and 0, the centre, is returned.
                     axis = (int)dev.CurrentJoystickState.GetType().GetProperty(conf.Joystick.Left).GetValue(dev.CurrentJoystickState, null);
                 }
-                catch { }
+                catch { return 0; }
                 return Controls.AxisToDouble(axis);
             }
         }
@@ -47,7 +47,7 @@ namespace ControllerLib
                 {
                     axis = (int)dev.CurrentJoystickState.GetType().GetProperty(conf.Joystick.Right).GetValue(dev.CurrentJoystickState, null);
                 }
-                catch { }
+                catch { return 0; }
                 return Controls.AxisToDouble(axis);
             }
         }

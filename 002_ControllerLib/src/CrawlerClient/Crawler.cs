@@ -215,7 +215,12 @@ namespace CrawlerClient
                     stopWatch.Restart();
                 }
             }
-            catch { }
+            catch
+            {
+                // A controller that can't be read, e.g. one unplugged, stops both motors.
+                motor1.Value = Motor1Send = 0;
+                motor2.Value = Motor2Send = 0;
+            }
         }
     }
 }
