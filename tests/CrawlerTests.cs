@@ -68,6 +68,15 @@ namespace Tests
             File.WriteAllText(Path.Combine(Host.Folder, "devices.txt"), "");
         }
 
+        /// <summary>
+        /// The processor time a process has used so far, from its utime and stime in /proc.
+        /// </summary>
+        private static double CpuSeconds(System.Diagnostics.Process process)
+        {
+            string[] fields = File.ReadAllText("/proc/" + process.Id + "/stat").Split(')')[1].Split(' ');
+            return (double.Parse(fields[12]) + double.Parse(fields[13])) / 100;
+        }
+
         private static WF.Form OpenSettings()
         {
             Host.Ui(() => Parent.Fullscreen = false);
@@ -94,6 +103,7 @@ namespace Tests
         [Fact]
         public void InitOpensTheConfiguredControllerWhenAttachedAndClosingTheWindowEndsTheProgram()
         {
+            Host.Devices(32767, 32767, 32767, "0000000000");
             string folder = Host.HostFolder("CrawlerClient.dll", "Microsoft.DirectX.DirectInput.dll");
             Directory.CreateDirectory(Path.Combine(folder, "config"));
             File.WriteAllText(Path.Combine(folder, "config", "CrawlerClient.cfg"), Host.InitConfig.Replace("\"ControlType\": 0", "\"ControlType\": 1")
@@ -106,6 +116,12 @@ namespace Tests
                     // Without the controller the dialog would hold Init up.
                     Assert.True(Host.WaitFor(() => output.ToString().Contains("Window shown"), 30000), output.ToString());
                     Assert.Contains("Acquired Test Pad", output.ToString());
+                    // Reading an unplugged pad, the listeners wait between tries.
+                    Unplug();
+                    Thread.Sleep(1000);
+                    double cpu = CpuSeconds(host);
+                    Thread.Sleep(1000);
+                    Assert.InRange(CpuSeconds(host) - cpu, 0, 0.5);
                     // Its title may reach X a moment after the line.
                     Assert.True(Host.WaitFor(() => Host.CloseWindow("MileRen Crawler")));
                     Assert.True(host.WaitForExit(10000), output.ToString());

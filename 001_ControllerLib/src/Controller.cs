@@ -48,6 +48,7 @@ namespace ControllerLib
         public void Acquire()
         {
             if (device == null) return;
+            device.SetDataFormat(DeviceDataFormat.Joystick);
             device.Acquire();
             // Only one device is current at a time, shared by all instances. Acquiring another
             // controller redirects both listeners to it.
@@ -141,9 +142,8 @@ namespace ControllerLib
             // threads, they end with the program at the latest.
             while (mainThread.IsAlive)
             {
-                // This loop does not sleep while no device is acquired, so it spins until Acquire
-                // sets currentDevice.
-                if (currentDevice == null) continue;
+                // While no device is acquired, or the device can't be read, the loop only sleeps.
+                if (currentDevice == null) { Thread.Sleep(1); continue; }
                 try
                 {
                     var joyBtns = currentDevice.CurrentJoystickState.GetButtons();
@@ -161,7 +161,7 @@ namespace ControllerLib
                     eventBtns = btnsIndex;
                     Thread.Sleep(1);
                 }
-                catch { }
+                catch { Thread.Sleep(1); }
             }
         }
         #endregion
@@ -181,7 +181,7 @@ namespace ControllerLib
         {
             while (mainThread.IsAlive)
             {
-                if (currentDevice == null) continue;
+                if (currentDevice == null) { Thread.Sleep(100); continue; }
                 try
                 {
                     var properties = currentDevice.CurrentJoystickState.GetType().GetProperties();
@@ -208,7 +208,7 @@ namespace ControllerLib
                     // every millisecond.
                     Thread.Sleep(100);
                 }
-                catch { }
+                catch { Thread.Sleep(100); }
             }
         }
         #endregion

@@ -20,6 +20,11 @@ namespace Microsoft.DirectX.DirectInput
         AttachedOnly
     }
 
+    public enum DeviceDataFormat
+    {
+        Joystick
+    }
+
     public struct DeviceInstance
     {
         public Guid InstanceGuid { get; set; }
@@ -88,14 +93,25 @@ namespace Microsoft.DirectX.DirectInput
     public class Device
     {
         private readonly Guid guid;
+        private bool formatSet;
 
         public Device(Guid guid)
         {
             this.guid = guid;
         }
 
+        public void SetDataFormat(DeviceDataFormat format)
+        {
+            formatSet = true;
+        }
+
+        /// <summary>
+        /// As with DirectInput, a device is acquired only once its data format has been set.
+        /// </summary>
         public void Acquire()
         {
+            if (!formatSet)
+                throw new InvalidOperationException("The data format of " + guid + " has not been set.");
             Read();
         }
 
