@@ -107,18 +107,18 @@ namespace DemoPlugin
       g.DrawImage(logo, g.VisibleClipBounds.Width - 50, 0, 50, 50);
 
       // POWER pin
-      g.DrawEllipse(new Pen(Brushes.Red, 2), new RectangleF(g.VisibleClipBounds.Width / 2 - 40, g.VisibleClipBounds.Height / 2 - 10, 20, 20));
+      using (var pen = new Pen(Brushes.Red, 2)) g.DrawEllipse(pen, new RectangleF(g.VisibleClipBounds.Width / 2 - 40, g.VisibleClipBounds.Height / 2 - 10, 20, 20));
       // Fill alpha follows the pin value, so 0.5 gives alpha 128; values outside 0..1 would make
       // FromArgb throw.
-      g.FillEllipse(new SolidBrush(Color.FromArgb((int)Math.Round(255 * powerPin.Value), Color.Red)), new RectangleF(g.VisibleClipBounds.Width / 2 - 40, g.VisibleClipBounds.Height / 2 - 10, 20, 20));
+      using (var brush = new SolidBrush(Color.FromArgb((int)Math.Round(255 * powerPin.Value), Color.Red))) g.FillEllipse(brush, new RectangleF(g.VisibleClipBounds.Width / 2 - 40, g.VisibleClipBounds.Height / 2 - 10, 20, 20));
 
       // DIMMER pin
-      g.DrawEllipse(new Pen(Brushes.Orange, 2), new RectangleF(g.VisibleClipBounds.Width / 2 - 10, g.VisibleClipBounds.Height / 2 - 10, 20, 20));
-      g.FillEllipse(new SolidBrush(Color.FromArgb((int)Math.Round(255 * dimmerPin.Value), Color.Orange)), new RectangleF(g.VisibleClipBounds.Width / 2 - 10, g.VisibleClipBounds.Height / 2 - 10, 20, 20));
+      using (var pen = new Pen(Brushes.Orange, 2)) g.DrawEllipse(pen, new RectangleF(g.VisibleClipBounds.Width / 2 - 10, g.VisibleClipBounds.Height / 2 - 10, 20, 20));
+      using (var brush = new SolidBrush(Color.FromArgb((int)Math.Round(255 * dimmerPin.Value), Color.Orange))) g.FillEllipse(brush, new RectangleF(g.VisibleClipBounds.Width / 2 - 10, g.VisibleClipBounds.Height / 2 - 10, 20, 20));
 
       // TOGGLE pin(2)
-      g.DrawEllipse(new Pen(Brushes.Green, 2), new RectangleF(g.VisibleClipBounds.Width / 2 + 20, g.VisibleClipBounds.Height / 2 - 10, 20, 20));
-      g.FillEllipse(new SolidBrush(Color.FromArgb((int)Math.Round(255 * togglePin.Value), Color.Green)), new RectangleF(g.VisibleClipBounds.Width / 2 + 20, g.VisibleClipBounds.Height / 2 - 10, 20, 20));
+      using (var pen = new Pen(Brushes.Green, 2)) g.DrawEllipse(pen, new RectangleF(g.VisibleClipBounds.Width / 2 + 20, g.VisibleClipBounds.Height / 2 - 10, 20, 20));
+      using (var brush = new SolidBrush(Color.FromArgb((int)Math.Round(255 * togglePin.Value), Color.Green))) g.FillEllipse(brush, new RectangleF(g.VisibleClipBounds.Width / 2 + 20, g.VisibleClipBounds.Height / 2 - 10, 20, 20));
 
       // Draw Mouse position
       g.DrawString(txt, font, Brushes.Black, new PointF(g.VisibleClipBounds.Width / 2 - ms.Width / 2, g.VisibleClipBounds.Height - ms.Height));

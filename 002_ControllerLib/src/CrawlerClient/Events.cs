@@ -84,7 +84,7 @@ namespace CrawlerClient
             try
             {
                 Config = ConfigManager.Get<CrawlerConfig>();
-                g.FillRectangle(new SolidBrush(Color.FromArgb(200, 50, 50, 50)), g.VisibleClipBounds);
+                using (var shade = new SolidBrush(Color.FromArgb(200, 50, 50, 50))) g.FillRectangle(shade, g.VisibleClipBounds);
                 if (Controls.Joystick != null && Controls.Joystick.IsSet)
                 {
                     // Keeps the stick's sign so the gauge can show reverse below centre.
