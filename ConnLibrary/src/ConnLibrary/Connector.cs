@@ -42,17 +42,17 @@ namespace ConnLibrary
 			{
 				// InputData is read as pin:value pairs joined by ';'. Pairs that are not exactly
 				// two integers are skipped, and a repeated pin keeps its last value.
-				string[] r = ConnectionHandler.InputData.Split(';');
+				string[] pairs = ConnectionHandler.InputData.Split(';');
 
-				Dictionary<int, int> rPins = new Dictionary<int, int>();
-				foreach (string p in r)
+				Dictionary<int, int> receivedPins = new Dictionary<int, int>();
+				foreach (string pair in pairs)
 				{
-					string[] pp = p.Split(':');
-					int ppp;
-					int ppv;
-					if (pp.Length == 2 && int.TryParse(pp[0], out ppp) && int.TryParse(pp[1], out ppv))
+					string[] parts = pair.Split(':');
+					int pinNumber;
+					int value;
+					if (parts.Length == 2 && int.TryParse(parts[0], out pinNumber) && int.TryParse(parts[1], out value))
 					{
-						rPins[ppp] = ppv;
+						receivedPins[pinNumber] = value;
 
 					}
 				}
@@ -66,15 +66,15 @@ namespace ConnLibrary
 					if (pin.Type == IOType.In)
 					{
 						// server in -> client out
-						data += PinToData(Raspberry.Pins.GetPinByIndex(i));
+						data += PinToData(pin);
 					}
 					else
 						if (pin.Type == IOType.Out)
 					{
 						// we got new data
-						if (rPins.ContainsKey((int)pin.Pin))
+						if (receivedPins.ContainsKey((int)pin.Pin))
 						{
-							pin.Value = rPins[(int)pin.Pin];
+							pin.Value = receivedPins[(int)pin.Pin];
 						}
 					}
 				}
@@ -96,48 +96,48 @@ namespace ConnLibrary
 		#endregion
 
 		#region paint
-		private static Stopwatch t = new Stopwatch();
-		private static FontFamily ff = new FontFamily("Courier New");
-		private static Font f = new Font(ff, 12, FontStyle.Regular, GraphicsUnit.Pixel);
+		private static Stopwatch stopwatch = new Stopwatch();
+		private static FontFamily fontFamily = new FontFamily("Courier New");
+		private static Font font = new Font(fontFamily, 12, FontStyle.Regular, GraphicsUnit.Pixel);
 
 		private static void OnPaint(Graphics g)
 		{
-			if (!t.IsRunning)
+			if (!stopwatch.IsRunning)
 			{
-				t.Start();
+				stopwatch.Start();
 			}
 
 			if (!ConnectionHandler.IsConnected)
 			{
 				string s = (ConnectionHandler.IsRunning ? "Searching a server" : "");
 				// The dots cycle every 800 ms, adding one dot at 200, 400 and 600 ms.
-				if (t.ElapsedMilliseconds > 800)
+				if (stopwatch.ElapsedMilliseconds > 800)
 				{
-					t.Restart();
+					stopwatch.Restart();
 				}
 				else
-				if (t.ElapsedMilliseconds > 600)
+				if (stopwatch.ElapsedMilliseconds > 600)
 				{
 					s += (ConnectionHandler.IsRunning ? " ..." : "");
 				}
 				else
-				if (t.ElapsedMilliseconds > 400)
+				if (stopwatch.ElapsedMilliseconds > 400)
 				{
 					s += (ConnectionHandler.IsRunning ? " .." : "");
 				}
 				else
-				if (t.ElapsedMilliseconds > 200)
+				if (stopwatch.ElapsedMilliseconds > 200)
 				{
 					s += (ConnectionHandler.IsRunning ? " ." : "");
 				}
-				g.DrawString(s, f, Brushes.Black, new Point(0,0));
+				g.DrawString(s, font, Brushes.Black, new Point(0,0));
 			}
 			else
-			if (ConnectionHandler.IsConnected && t.ElapsedMilliseconds < 5000)
+			if (ConnectionHandler.IsConnected && stopwatch.ElapsedMilliseconds < 5000)
 			{
-				g.DrawString(ConnectionHandler.IsConnected ? "Connected to " + ConnectionHandler.ServerInfo.Name : "", f, Brushes.Black, new Point(0, 0));
+				g.DrawString(ConnectionHandler.IsConnected ? "Connected to " + ConnectionHandler.ServerInfo.Name : "", font, Brushes.Black, new Point(0, 0));
 			}
-			else t.Stop();
+			else stopwatch.Stop();
 		}
 		#endregion
 	}
