@@ -76,14 +76,14 @@ namespace ControllerLib
         /// </summary>
         public static Controller[] Get()
         {
-            var tmp = new List<Device>();
+            var devices = new List<Device>();
             // Only devices that are attached at the moment of the call are listed. Each call
             // creates new Device objects.
             foreach(DeviceInstance device in Manager.GetDevices(DeviceClass.GameControl, EnumDevicesFlags.AttachedOnly))
-                tmp.Add(new Device(device.InstanceGuid));
-            var result = new Controller[tmp.Count];
-            for (int i = 0; i < tmp.Count; i++)
-                result[i] = new Controller(tmp[i]);
+                devices.Add(new Device(device.InstanceGuid));
+            var result = new Controller[devices.Count];
+            for (int i = 0; i < devices.Count; i++)
+                result[i] = new Controller(devices[i]);
             return result;
         }
         #endregion
@@ -185,23 +185,23 @@ namespace ControllerLib
                 try
                 {
                     var properties = currentDevice.CurrentJoystickState.GetType().GetProperties();
-                    foreach (PropertyInfo field in properties)
+                    foreach (PropertyInfo property in properties)
                     {
-                        if (field.CanRead)
+                        if (property.CanRead)
                         {
                             // Every readable property is cast to int. Any property that is not an
                             // int throws here, and the catch below drops the rest of that pass.
-                            var value = (int)field.GetValue(currentDevice.CurrentJoystickState);
+                            var value = (int)property.GetValue(currentDevice.CurrentJoystickState);
                             // The first reading of a property is stored as its baseline, so no
                             // event fires for it.
-                            if (!eventAxis.ContainsKey(field.Name)) eventAxis.Add(field.Name, value);
+                            if (!eventAxis.ContainsKey(property.Name)) eventAxis.Add(property.Name, value);
                             // An event fires only when the reading moves more than 2000 away from
                             // the last stored reading. Because the reading is stored on every
                             // pass, a slow drift of, say, 500 per 100 ms pass never fires an
                             // event.
-                            if (value > eventAxis[field.Name] + 2000 || value < eventAxis[field.Name] - 2000)
-                                AxisChanged(new Axis(field.Name, value));
-                            eventAxis[field.Name] = value;
+                            if (value > eventAxis[property.Name] + 2000 || value < eventAxis[property.Name] - 2000)
+                                AxisChanged(new Axis(property.Name, value));
+                            eventAxis[property.Name] = value;
                         }
                     }
                     // Axes are sampled about ten times a second, while buttons are sampled about

@@ -19,7 +19,7 @@ namespace ControllerLib
         /// </summary>
         public static double AxisToDouble(int axis)
         {
-            return Math.Round(((((double)axis - 32767.5) * 2) / 65535), 2);
+            return Math.Round((axis - 32767.5) * 2 / 65535, 2);
         }
     }
 }

@@ -4,7 +4,7 @@ using BriteLio.Raspberry;
 using CrawlerClient.Properties;
 using Microsoft.DirectX.DirectInput;
 using System.Diagnostics;
-using Media = System.Media.SoundPlayer;
+using System.Media;
 using Windows = System.Windows.Forms;
 using BriteLio;
 
@@ -32,8 +32,8 @@ namespace CrawlerClient
         /// <summary>
         /// The path is relative, so it resolves against the process working directory.
         /// </summary>
-        private static Media simpleSound = new Media("audio/test.wav");
-        public static Settings f = new Settings();
+        private static SoundPlayer simpleSound = new SoundPlayer("audio/test.wav");
+        public static Settings settings = new Settings();
         private static int oldDebug = 0;
         private static CrawlerConfig Config;
 
@@ -92,7 +92,7 @@ namespace CrawlerClient
             Running = true;
             // With no matching device found, the settings dialog opens modally.
             if (Controls.Joystick == null && Controls.Wheel == null)
-                f.ShowDialog();
+                settings.ShowDialog();
         }
         private void OnTick()
         {

@@ -46,7 +46,7 @@ namespace CrawlerClient
                 if (Parent.Fullscreen)
                     Parent.Fullscreen = false;
                 else
-                    Crawler.f.ShowDialog();
+                    Crawler.settings.ShowDialog();
             if (e.KeyCode == Key.H)
                 Crawler.lights.Toggle();
         }
@@ -65,7 +65,7 @@ namespace CrawlerClient
             if ((Controls.Joystick != null && Controls.Joystick.IsSet && e.Button == conf.Joystick.Menu) ||
                 (Controls.Wheel != null && Controls.Wheel.IsSet && e.Button == conf.Wheel.Menu))
                 // Buttons arrive on the controller's listener thread, not the window's.
-                Crawler.f.Open();
+                Crawler.settings.Open();
             Logger.Debug("Pressed button: "+ e.Button);
         }
         public static void OnControllerAxisChanged(ControllerAxisChangedEventArgs e)
@@ -149,48 +149,46 @@ namespace CrawlerClient
                 }
                 drawMotors(g, 50, (int)g.VisibleClipBounds.Height,Motor1,Motor2);
 
-                // Named Arial but created as Calibri; it is disposed at the end of this block.
-                var Arial = new Font("Calibri", 12, FontStyle.Bold);
-                var blackPen = new Pen(Color.Black, 1);
+                // The font is disposed at the end of this block.
+                var font = new Font("Calibri", 12, FontStyle.Bold);
                 var brush = new SolidBrush(Color.FromArgb(40, Color.White));
 
                 g.FillRectangle(brush,//Power Status Box
                     50, 
-                    g.VisibleClipBounds.Height - g.MeasureString("Power:", Arial).Height, 
-                    g.MeasureString("Power: OFF", Arial).Width, 
-                    g.MeasureString("Power:", Arial).Height);
+                    g.VisibleClipBounds.Height - g.MeasureString("Power:", font).Height, 
+                    g.MeasureString("Power: OFF", font).Width, 
+                    g.MeasureString("Power:", font).Height);
 
                 brush.Color = Color.Black;
-                g.DrawString("Power:",Arial,brush,
+                g.DrawString("Power:",font,brush,
                     50, 
-                    g.VisibleClipBounds.Height - g.MeasureString("Power:", Arial).Height);
+                    g.VisibleClipBounds.Height - g.MeasureString("Power:", font).Height);
                 brush.Color = (Crawler.power.Value > 0 ? Color.Green : Color.DarkRed);
                 // Its height is measured from the lights text, not the power text.
-                g.DrawString((Crawler.power.Value > 0 ? "ON" : "OFF"), Arial, brush,
-                        g.MeasureString("Power:", Arial).Width+50, 
-                        g.VisibleClipBounds.Height - g.MeasureString((Crawler.lights.Value > 0 ? "ON" : "OFF"), Arial).Height);
+                g.DrawString((Crawler.power.Value > 0 ? "ON" : "OFF"), font, brush,
+                        g.MeasureString("Power:", font).Width+50, 
+                        g.VisibleClipBounds.Height - g.MeasureString((Crawler.lights.Value > 0 ? "ON" : "OFF"), font).Height);
 
                 brush.Color = Color.FromArgb(40, Color.White);
                 g.FillRectangle(//Lights Status Box
                     brush, 
-                    g.VisibleClipBounds.Width - g.MeasureString("Lights: OFF", Arial).Width - 50,
-                    g.VisibleClipBounds.Height - g.MeasureString("Lights:", Arial).Height, 
-                    g.MeasureString("Lights: OFF", Arial).Width, 
-                    g.MeasureString("Power:", Arial).Height);
+                    g.VisibleClipBounds.Width - g.MeasureString("Lights: OFF", font).Width - 50,
+                    g.VisibleClipBounds.Height - g.MeasureString("Lights:", font).Height, 
+                    g.MeasureString("Lights: OFF", font).Width, 
+                    g.MeasureString("Power:", font).Height);
 
                 brush.Color = Color.Black;
-                g.DrawString("Lights:", Arial, brush,
-                    g.VisibleClipBounds.Width - g.MeasureString("Lights: OFF",Arial).Width - 50,
-                    g.VisibleClipBounds.Height - g.MeasureString("Lights:",Arial).Height);
+                g.DrawString("Lights:", font, brush,
+                    g.VisibleClipBounds.Width - g.MeasureString("Lights: OFF",font).Width - 50,
+                    g.VisibleClipBounds.Height - g.MeasureString("Lights:",font).Height);
                 brush.Color = (Crawler.lights.Value > 0 ? Color.Green : Color.DarkRed);
-                g.DrawString((Crawler.lights.Value > 0 ? "ON" : "OFF"), Arial, brush,
-                        g.VisibleClipBounds.Width - g.MeasureString("OFF",Arial).Width - 50,
-                        g.VisibleClipBounds.Height - g.MeasureString((Crawler.lights.Value > 0 ? "ON" : "OFF"),Arial).Height);
+                g.DrawString((Crawler.lights.Value > 0 ? "ON" : "OFF"), font, brush,
+                        g.VisibleClipBounds.Width - g.MeasureString("OFF",font).Width - 50,
+                        g.VisibleClipBounds.Height - g.MeasureString((Crawler.lights.Value > 0 ? "ON" : "OFF"),font).Height);
 
                 // An exception above skips these Dispose calls.
                 brush.Dispose();
-                blackPen.Dispose();
-                Arial.Dispose();
+                font.Dispose();
             }
             catch { }
         }
@@ -213,7 +211,7 @@ namespace CrawlerClient
             SolidBrush blackBrush = new SolidBrush(Color.Black);
 
             // One colour per row of a half, green at centre to red at the edge.
-            Color[] linearGradientBrushColors = colorRange(Color.Green, Color.Red, h / 2);
+            Color[] colors = colorRange(Color.Green, Color.Red, h / 2);
 
             // Example: h 400, Motor1 0.5 gives 100 filled rows out of 200.
             int PixelHeight1 = (int)Math.Round(Motor1 * (h / 2));
@@ -224,79 +222,78 @@ namespace CrawlerClient
             {
                 double distancepercent = Convert.ToDouble(i) / Convert.ToDouble(h / 2);
                 if (PixelHeight1 <= i)
-                    blackPen.Color = Color.FromArgb(155, linearGradientBrushColors[i]);
+                    blackPen.Color = Color.FromArgb(155, colors[i]);
                 else if (PixelHeight1 >= i && PixelHeight1 <= i + 2 && PixelHeight1 > 0)
                     blackPen.Color = Color.Black;
                 else
-                    blackPen.Color = Color.FromArgb(255, linearGradientBrushColors[i]);
+                    blackPen.Color = Color.FromArgb(255, colors[i]);
                 {
                     int x1 = (int)graphics.VisibleClipBounds.X;
                     // Row 0 sits at centre and rows grow upward; line length grows with distance,
                     // giving a wedge shape.
-                    int x2 = ((h / 2) - i);
-                    int x3 = x1 + (int)Math.Round(distancepercent * w);
-                    graphics.DrawLine(blackPen, new Point(x1, x2), new Point(x3, x2));
+                    int y = ((h / 2) - i);
+                    int x2 = x1 + (int)Math.Round(distancepercent * w);
+                    graphics.DrawLine(blackPen, new Point(x1, y), new Point(x2, y));
                 }
 
                 if (PixelHeight2 <= i)
-                    blackPen.Color = Color.FromArgb(155, linearGradientBrushColors[i]);
+                    blackPen.Color = Color.FromArgb(155, colors[i]);
                 else if (PixelHeight2 >= i && PixelHeight2 <= i + 2 && PixelHeight2 > 0)
                     blackPen.Color = Color.Black;
                 else
-                    blackPen.Color = Color.FromArgb(255, linearGradientBrushColors[i]);
+                    blackPen.Color = Color.FromArgb(255, colors[i]);
                 {
                     int x1 = (int)graphics.VisibleClipBounds.Width;
-                    int x2 = ((h / 2) - i);
-                    int x3 = x1 - (int)Math.Round(distancepercent * w);
-                    graphics.DrawLine(blackPen, new Point(x1, x2), new Point(x3, x2));
+                    int y = ((h / 2) - i);
+                    int x2 = x1 - (int)Math.Round(distancepercent * w);
+                    graphics.DrawLine(blackPen, new Point(x1, y), new Point(x2, y));
                 }
             }
             for (int i = 0; i < h / 2; i++)
             {
                 decimal distancepercent = (Convert.ToDecimal(i) / Convert.ToDecimal(h / 2));
                 if (PixelHeight1 * -1 <= i)
-                    blackPen.Color = Color.FromArgb(155, linearGradientBrushColors[i]);
+                    blackPen.Color = Color.FromArgb(155, colors[i]);
                 else if (PixelHeight1 * -1 >= i && PixelHeight1 * -1 <= i + 2 && PixelHeight1 < 0)
                     blackPen.Color = Color.Black;
                 else
-                    blackPen.Color = Color.FromArgb(255, linearGradientBrushColors[i]);
+                    blackPen.Color = Color.FromArgb(255, colors[i]);
                 {
                     int x1 = (int)graphics.VisibleClipBounds.X;
                     // The lower half starts one pixel below centre and grows downward for negative
                     // values.
-                    int x2 = ((h / 2) + 1 + i);
-                    int x3 = x1 + (int)Math.Round(distancepercent * w);
-                    graphics.DrawLine(blackPen, new Point(x1, x2), new Point(x3, x2));
+                    int y = ((h / 2) + 1 + i);
+                    int x2 = x1 + (int)Math.Round(distancepercent * w);
+                    graphics.DrawLine(blackPen, new Point(x1, y), new Point(x2, y));
                 }
 
                 if (PixelHeight2 * -1 <= i)
-                    blackPen.Color = Color.FromArgb(155, linearGradientBrushColors[i]);
+                    blackPen.Color = Color.FromArgb(155, colors[i]);
                 else if (PixelHeight2 * -1 >= i && PixelHeight2 * -1 <= i + 2 && PixelHeight2 < 0)
                     blackPen.Color = Color.Black;
                 else
-                    blackPen.Color = Color.FromArgb(255, linearGradientBrushColors[i]);
+                    blackPen.Color = Color.FromArgb(255, colors[i]);
                 {
                     int x1 = (int)graphics.VisibleClipBounds.Width;
-                    int x2 = ((h / 2) + 1 + i);
-                    int x3 = x1 - (int)Math.Round(distancepercent * w);
-                    graphics.DrawLine(blackPen, new Point(x1, x2), new Point(x3, x2));
+                    int y = ((h / 2) + 1 + i);
+                    int x2 = x1 - (int)Math.Round(distancepercent * w);
+                    graphics.DrawLine(blackPen, new Point(x1, y), new Point(x2, y));
                 }
             }
 
-            var Arial = new Font("Calibri", w / 3, FontStyle.Bold);
+            var font = new Font("Calibri", w / 3, FontStyle.Bold);
             // Percent labels show magnitude only, without direction.
             Motor1 = Motor1 < 0 ? Motor1 * -1 : Motor1;
             Motor2 = Motor2 < 0 ? Motor2 * -1 : Motor2;
-            graphics.DrawString((Motor1 * 100)+"%", Arial, blackBrush,
-                (w / 2) - (graphics.MeasureString((Motor1 * 100) + "%", Arial).Width / 2),
-                (h / 2) - (graphics.MeasureString((Motor1 * 100) + "%", Arial).Height / 2));
-            graphics.DrawString((Motor2 * 100) + "%", Arial, blackBrush,
-                ((int)graphics.VisibleClipBounds.Width-w) + ((w / 2) - (graphics.MeasureString((Motor2 * 100) + "%", Arial).Width / 2)),
-                (h / 2) - (graphics.MeasureString((Motor2 * 100) + "%", Arial).Height / 2));
+            graphics.DrawString((Motor1 * 100)+"%", font, blackBrush,
+                (w / 2) - (graphics.MeasureString((Motor1 * 100) + "%", font).Width / 2),
+                (h / 2) - (graphics.MeasureString((Motor1 * 100) + "%", font).Height / 2));
+            graphics.DrawString((Motor2 * 100) + "%", font, blackBrush,
+                ((int)graphics.VisibleClipBounds.Width-w) + ((w / 2) - (graphics.MeasureString((Motor2 * 100) + "%", font).Width / 2)),
+                (h / 2) - (graphics.MeasureString((Motor2 * 100) + "%", font).Height / 2));
             blackBrush.Dispose();
             blackPen.Dispose();
-            Arial.Dispose();
-            linearGradientBrushColors = null;
+            font.Dispose();
         }
         private static Color[] colorRange(Color start, Color end, int count)
         {
