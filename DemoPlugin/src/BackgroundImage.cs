@@ -81,8 +81,8 @@ namespace DemoPlugin
       timer.Start();
 
       // Coat alpha is the inverse of the opacity: 255 - 255 * 0.9 = 25.5, rounded to 26.
-      int colr = (int)Math.Round(255 - 255 * _COAT_OPACITY);
-      brush = new SolidBrush(Color.FromArgb(colr, Color.White));
+      int alpha = (int)Math.Round(255 - 255 * _COAT_OPACITY);
+      brush = new SolidBrush(Color.FromArgb(alpha, Color.White));
     }
 
     public static void ChangeImage()

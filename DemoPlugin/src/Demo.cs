@@ -101,7 +101,7 @@ namespace DemoPlugin
 
       // Mouse position text
       string txt = "( " + mouse.X + ", " + mouse.Y + " )";
-      SizeF ms = g.MeasureString(txt, font);
+      SizeF size = g.MeasureString(txt, font);
 
       // LIZ.NET Logo
       g.DrawImage(logo, g.VisibleClipBounds.Width - 50, 0, 50, 50);
@@ -121,7 +121,7 @@ namespace DemoPlugin
       using (var brush = new SolidBrush(Color.FromArgb((int)Math.Round(255 * togglePin.Value), Color.Green))) g.FillEllipse(brush, new RectangleF(g.VisibleClipBounds.Width / 2 + 20, g.VisibleClipBounds.Height / 2 - 10, 20, 20));
 
       // Draw Mouse position
-      g.DrawString(txt, font, Brushes.Black, new PointF(g.VisibleClipBounds.Width / 2 - ms.Width / 2, g.VisibleClipBounds.Height - ms.Height));
+      g.DrawString(txt, font, Brushes.Black, new PointF(g.VisibleClipBounds.Width / 2 - size.Width / 2, g.VisibleClipBounds.Height - size.Height));
     }
 
     private void OnClick(MouseClickEventArgs e)
