@@ -19,21 +19,21 @@ namespace BriteLio.Plugins
         /// type's namespace, so two settings types in one namespace share one file. Calling this
         /// twice for the same type throws, because Dictionary.Add rejects duplicate keys.
         /// </summary>
-        public static void Init<TypeOf>()
+        public static void Init<T>()
         {
             if (!Directory.Exists("config/"))
                 Directory.CreateDirectory("config/");
 
-            TypeOf config;
-            if (!File.Exists("config/" + typeof(TypeOf).Namespace + ".cfg"))
+            T config;
+            if (!File.Exists("config/" + typeof(T).Namespace + ".cfg"))
             {
                 // Needs a public parameterless constructor. A failed write is only logged and the
                 // defaults are still registered.
-                config = (TypeOf)Activator.CreateInstance(typeof(TypeOf));
+                config = (T)Activator.CreateInstance(typeof(T));
 
                 try
                 {
-                    File.WriteAllText("config/" + typeof(TypeOf).Namespace + ".cfg", Serialize(config));
+                    File.WriteAllText("config/" + typeof(T).Namespace + ".cfg", Serialize(config));
                 }
                 catch (Exception ex)
                 {
@@ -41,31 +41,31 @@ namespace BriteLio.Plugins
                 }
             }
             else
-                config = Deserialize<TypeOf>(File.ReadAllText("config/" + typeof(TypeOf).Namespace + ".cfg"));
+                config = Deserialize<T>(File.ReadAllText("config/" + typeof(T).Namespace + ".cfg"));
 
-            confDict.Add(typeof(TypeOf), config);
+            confDict.Add(typeof(T), config);
         }
 
         /// <summary>
         /// Throws KeyNotFoundException unless Init ran first for this type.
         /// </summary>
-        public static TypeOf Get<TypeOf>()
+        public static T Get<T>()
         {
-            return (TypeOf)confDict[typeof(TypeOf)];
+            return (T)confDict[typeof(T)];
         }
 
         /// <summary>
         /// Silently does nothing for a type that Init never registered.
         /// </summary>
-        public static void Save<TypeOf>(TypeOf config)
+        public static void Save<T>(T config)
         {
-            if (confDict.ContainsKey(typeof(TypeOf)))
+            if (confDict.ContainsKey(typeof(T)))
             {
-                confDict[typeof(TypeOf)] = config;
+                confDict[typeof(T)] = config;
 
                 try
                 {
-                    File.WriteAllText("config/" + typeof(TypeOf).Namespace + ".cfg", Serialize(config));
+                    File.WriteAllText("config/" + typeof(T).Namespace + ".cfg", Serialize(config));
                 }
                 catch (Exception ex)
                 {
@@ -99,23 +99,20 @@ namespace BriteLio.Plugins
         /// in the returned string. The runtime type is used, so a derived instance keeps its own
         /// members.
         /// </summary>
-        private static string Serialize<TypeOf>(TypeOf obj)
+        private static string Serialize<T>(T obj)
         {
-            MemoryStream stream1 = new MemoryStream();
-            string result;
+            MemoryStream stream = new MemoryStream();
 
             // The writer owns the stream and closes it on dispose. ToArray still works on a closed
             // MemoryStream.
-            using (XmlDictionaryWriter writer = JsonReaderWriterFactory.CreateJsonWriter(stream1, Encoding.UTF8, true, true, "  "))
+            using (XmlDictionaryWriter writer = JsonReaderWriterFactory.CreateJsonWriter(stream, Encoding.UTF8, true, true, "  "))
             {
                 DataContractJsonSerializer ser = new DataContractJsonSerializer(obj.GetType());
                 ser.WriteObject(writer, obj);
                 writer.Flush();
             }
 
-            result = Encoding.UTF8.GetString(stream1.ToArray());
-
-            return result;
+            return Encoding.UTF8.GetString(stream.ToArray());
         }
 
         private static T Deserialize<T>(string json)

@@ -90,7 +90,6 @@ namespace BriteLio.Plugins
             var handler = KeyUp;
             if (handler != null)
                 handler(e);
-            return;
         }
 
         /// <summary>
